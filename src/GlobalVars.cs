@@ -36,9 +36,10 @@ namespace Kioskl
             // after three failures null is returned.
             for (int i = 0; i < 3; i++)
             {
+                FileStream stream = null;
                 try
                 {
-                    var stream = File.Open(img, FileMode.Open, FileAccess.Read);
+                    stream = File.Open(img, FileMode.Open, FileAccess.Read);
 
                     var bitdecoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
 
@@ -79,6 +80,9 @@ namespace Kioskl
                 catch (Exception Ex)
                 {
                     Debug.WriteLine("Ex:" + Ex);
+                    // A failed attempt leaves no half-built image behind and releases the file.
+                    image = null;
+                    stream?.Close();
                     Thread.Sleep(500);
                 }
             }

@@ -95,7 +95,8 @@ namespace Kioskl
         }
 
         /// <summary>
-        /// Derives cell size and grid shape from the window's Width and Height and the per-row
+        /// Derives cell size and grid shape from the window's ActualWidth and ActualHeight, which
+        /// unlike Width and Height give the maximized size in full screen, and the per-row
         /// count from the command line; Convert.ToInt16 throws if that count is not a number. For
         /// an 800 x 450 window and 4 per row: canvas 780 x 430, cell 780 / 4 - 4 = 191 square, 4
         /// columns, floor(430 / 191) = 2 rows, vertical padding (430 - 382) / 3 = 16, horizontal
@@ -104,8 +105,8 @@ namespace Kioskl
         private void calculateScreenLayouts()
         {
             // Leaves room for the canvas's 10-unit margin on each side.
-            galleryWrapPanel.Width = this.Width - 20;
-            galleryWrapPanel.Height = this.Height - 20;
+            galleryWrapPanel.Width = this.ActualWidth - 20;
+            galleryWrapPanel.Height = this.ActualHeight - 20;
 
             IMAGE_WIDTH = galleryWrapPanel.Width / Convert.ToInt16(GlobalVars.imagesPerRow) - SPACE_BETWEEN_IMAGES_ROW;
             IMAGE_HEIGHT = IMAGE_WIDTH;
@@ -114,7 +115,8 @@ namespace Kioskl
             // Usually gives back the per-row count, since the 4-unit gap makes each cell slightly
             // narrower than Width divided by that count.
             IMAGES_IN_ROW = (int)(galleryWrapPanel.Width / IMAGE_WIDTH);
-            IMAGES_IN_COL = (int)(Math.Floor(galleryWrapPanel.Height / IMAGE_HEIGHT));
+            // At least one row, so pageSize is not 0 when a cell is taller than the canvas.
+            IMAGES_IN_COL = Math.Max(1, (int)(Math.Floor(galleryWrapPanel.Height / IMAGE_HEIGHT)));
 
             // The leftover height is spread over the gaps above, between and below the rows; the
             // leftover width is divided by the column count.
@@ -381,6 +383,8 @@ namespace Kioskl
 
                         if (bfirst) { 
                             bfirst = false;
+                            // The storyboard is shared, so an earlier cycle's handler is removed first.
+                            tittleAnim2.Completed -= new EventHandler(st2_Completed);
                             tittleAnim2.Completed += new EventHandler(st2_Completed);
                         }
 
@@ -412,7 +416,9 @@ namespace Kioskl
 
                         if (bfirst) { 
                             bfirst = false;
-                            tittleAnim2.Completed += new EventHandler(st3_Completed);                        
+                            // The storyboard is shared, so an earlier page's handler is removed first.
+                            tittleAnim2.Completed -= new EventHandler(st3_Completed);
+                            tittleAnim2.Completed += new EventHandler(st3_Completed);
                         }
 
                         tittleAnim2.Begin();
@@ -458,6 +464,8 @@ namespace Kioskl
 
             this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
 
+            // A later M press replaces the timer, so the previous one is stopped first.
+            mainTimer?.Dispose();
             mainTimer = new Timer(ANIMATION_DURATION_NEW_IMAGE.TotalMilliseconds);
             mainTimer.Elapsed += new ElapsedEventHandler(t_Elapsed);
             mainTimer.Start();
@@ -476,8 +484,8 @@ namespace Kioskl
 
         /// <summary>
         /// Full screen removes the border and maximizes the window on the monitor it is on;
-        /// otherwise the window becomes two-thirds of the primary screen, so 1920 x 1080 gives
-        /// 1267.2 x 712.8.
+        /// otherwise the border and normal state return and the window becomes two-thirds of the
+        /// primary screen, so 1920 x 1080 gives 1267.2 x 712.8.
         /// </summary>
         public void resizeWindow(bool fullScreen)
         {
@@ -492,6 +500,8 @@ namespace Kioskl
             }
             else
             {
+                this.WindowStyle = WindowStyle.SingleBorderWindow;
+                this.WindowState = WindowState.Normal;
                 this.ResizeMode = ResizeMode.NoResize;
                 this.Width = System.Windows.SystemParameters.PrimaryScreenWidth * .66;
                 this.Height = System.Windows.SystemParameters.PrimaryScreenHeight * .66;

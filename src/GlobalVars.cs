@@ -77,9 +77,9 @@ namespace Kioskl
 
                     if (image != null) break;
                 }
-                catch (Exception Ex)
+                catch (Exception ex)
                 {
-                    Debug.WriteLine("Ex:" + Ex);
+                    Debug.WriteLine("Ex:" + ex);
                     // A failed attempt leaves no half-built image behind and releases the file.
                     image = null;
                     stream?.Close();

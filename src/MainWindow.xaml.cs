@@ -80,7 +80,7 @@ namespace Kioskl
         /// Set once a page-clear has started, so that the tick after st3_Completed, where curImg is
         /// still a multiple of pageSize, adds a picture instead of clearing again.
         /// </summary>
-        private bool pPageChanged = false;
+        private bool pageChanged = false;
 
         public MainWindow()
         {
@@ -224,19 +224,19 @@ namespace Kioskl
         /// rotate (Storyboard3), 3 translate (Storyboard1); the untouched skew at 1 holds those
         /// positions.
         /// </summary>
-        private void addTransformGroup(UIElement i, FrameworkElement img)
+        private void addTransformGroup(UIElement cell, FrameworkElement img)
         {
             TransformGroup mainTransformGroup = new TransformGroup();
             
-            ScaleTransform transform = new ScaleTransform();
+            ScaleTransform scaleTrans = new ScaleTransform();
             // Scale and rotate pivot on the cell centre, taken from the cell size current when the
             // cell is built.
-            transform.CenterX = IMAGE_WIDTH / 2;
-            transform.CenterY = IMAGE_HEIGHT / 2;
-            mainTransformGroup.Children.Add(transform);
+            scaleTrans.CenterX = IMAGE_WIDTH / 2;
+            scaleTrans.CenterY = IMAGE_HEIGHT / 2;
+            mainTransformGroup.Children.Add(scaleTrans);
 
-            SkewTransform skw = new SkewTransform();
-            mainTransformGroup.Children.Add(skw);
+            SkewTransform skewTrans = new SkewTransform();
+            mainTransformGroup.Children.Add(skewTrans);
 
             RotateTransform rotateTrans = new RotateTransform(0, IMAGE_WIDTH / 2, IMAGE_HEIGHT / 2);
             mainTransformGroup.Children.Add(rotateTrans);
@@ -247,23 +247,23 @@ namespace Kioskl
             string name = "q" + r.Next().ToString() + "z" + r.Next().ToString();
             img.SetValue(Image.NameProperty, name);
 
-            i.RenderTransform = mainTransformGroup;
+            cell.RenderTransform = mainTransformGroup;
 
         }
 
-        private void resetRenderTransform(UIElement i)
+        private void resetRenderTransform(UIElement element)
         {
             // The storyboards' paths index TransformGroup children, so they cannot resolve against
             // an element reset this way.
-            i.RenderTransform = Transform.Identity;
+            element.RenderTransform = Transform.Identity;
         }
 
-        private void setImagePos(UIElement i, double x, double y)
+        private void setImagePos(UIElement element, double x, double y)
         {
             // Cells built by addImageOnCanvas leave Left and Top unset, at 0, and are placed by
             // their translate transform instead.
-            Canvas.SetLeft(i, x);
-            Canvas.SetTop(i, y);
+            Canvas.SetLeft(element, x);
+            Canvas.SetTop(element, y);
         }
 
         /// <summary>
@@ -273,50 +273,50 @@ namespace Kioskl
         /// moves to its slot by 5 s. Because the cell sits at Canvas 0,0, the final translate
         /// values are its slot's coordinates.
         /// </summary>
-        private void addFlyInAnimation(FrameworkElement i)
+        private void addFlyInAnimation(FrameworkElement cell)
         {
-            Storyboard flyInAny = (Storyboard)this.Resources["Storyboard1"];
+            Storyboard flyInAnim = (Storyboard)this.Resources["Storyboard1"];
 
-            Storyboard.SetTarget(flyInAny, i);
+            Storyboard.SetTarget(flyInAnim, cell);
 
-            double offsetRandomX;
-            double offsettRandomY;
+            double slotX;
+            double slotY;
 
             // The cell must already be in allGrids. Row is curidx / IMAGES_IN_ROW; Y adds
             // IMAGE_HEIGHT_PADDING times the rows now in use, ceil(allImages.Count /
             // IMAGES_IN_ROW), not the row index: with 191-unit cells, padding 16, 4 per row and 6
             // cells, index 5 gets Y = 191 + 16 * 2 = 223.
-            int curidx = (allGrids.IndexOf((i as Grid)));
+            int curidx = (allGrids.IndexOf((cell as Grid)));
 
             //'fim do slide'
-            offsettRandomY = (curidx / IMAGES_IN_ROW) * IMAGE_HEIGHT + (IMAGE_HEIGHT_PADDING * (Math.Ceiling((double)(allImages.Count) / IMAGES_IN_ROW)));
+            slotY = (curidx / IMAGES_IN_ROW) * IMAGE_HEIGHT + (IMAGE_HEIGHT_PADDING * (Math.Ceiling((double)(allImages.Count) / IMAGES_IN_ROW)));
             // Column is the remainder of curidx by IMAGES_IN_ROW; index 5 at 4 per row with width
             // padding 4 is column 1, X = 1 * (191 + 4) = 195.
-            offsetRandomX = (curidx - (curidx / IMAGES_IN_ROW) * (IMAGES_IN_ROW)) * (IMAGE_WIDTH + IMAGE_WIDTH_PADDING);
+            slotX = (curidx - (curidx / IMAGES_IN_ROW) * (IMAGES_IN_ROW)) * (IMAGE_WIDTH + IMAGE_WIDTH_PADDING);
 
 
-            DoubleAnimationUsingKeyFrames doubleAnim = (flyInAny.Children[0] as DoubleAnimationUsingKeyFrames);
-            DoubleAnimationUsingKeyFrames doubleAnim2 = (flyInAny.Children[1] as DoubleAnimationUsingKeyFrames);
+            DoubleAnimationUsingKeyFrames yAnim = (flyInAnim.Children[0] as DoubleAnimationUsingKeyFrames);
+            DoubleAnimationUsingKeyFrames xAnim = (flyInAnim.Children[1] as DoubleAnimationUsingKeyFrames);
 
             // Key frames 0 to 3 sit at 0, 1, 4 and 5 seconds; the two middle ones hold the cell
             // centred on the canvas.
-            doubleAnim.KeyFrames[0].Value = galleryWrapPanel.Height;
-            doubleAnim.KeyFrames[1].Value = (galleryWrapPanel.Height - IMAGE_HEIGHT) / 2;
-            doubleAnim.KeyFrames[2].Value = (galleryWrapPanel.Height - IMAGE_HEIGHT) / 2;
-            doubleAnim.KeyFrames[3].Value = offsettRandomY;
+            yAnim.KeyFrames[0].Value = galleryWrapPanel.Height;
+            yAnim.KeyFrames[1].Value = (galleryWrapPanel.Height - IMAGE_HEIGHT) / 2;
+            yAnim.KeyFrames[2].Value = (galleryWrapPanel.Height - IMAGE_HEIGHT) / 2;
+            yAnim.KeyFrames[3].Value = slotY;
 
-            doubleAnim2.KeyFrames[0].Value = galleryWrapPanel.Width;
-            doubleAnim2.KeyFrames[1].Value = (galleryWrapPanel.Width - IMAGE_WIDTH) / 2;
-            doubleAnim2.KeyFrames[2].Value = (galleryWrapPanel.Width - IMAGE_WIDTH) / 2;
-            doubleAnim2.KeyFrames[3].Value = offsetRandomX;
+            xAnim.KeyFrames[0].Value = galleryWrapPanel.Width;
+            xAnim.KeyFrames[1].Value = (galleryWrapPanel.Width - IMAGE_WIDTH) / 2;
+            xAnim.KeyFrames[2].Value = (galleryWrapPanel.Width - IMAGE_WIDTH) / 2;
+            xAnim.KeyFrames[3].Value = slotX;
 
-            flyInAny.Begin();
+            flyInAnim.Begin();
         }
 
         /// <summary>
         /// Runs when Storyboard3 ends the page-clear: empties the canvas and both lists so new
         /// cells start again at slot 0, moves to the next page and restarts the timer, with
-        /// pPageChanged still set so the next tick adds a picture.
+        /// pageChanged still set so the next tick adds a picture.
         /// </summary>
         private void st3_Completed(Object sender, EventArgs e)
         {
@@ -377,20 +377,20 @@ namespace Kioskl
                     // Storyboard2 is one shared resource, retargeted and begun for each cell in
                     // turn; it scales each cell to zero about its centre and fades it out.
                     foreach (Grid f in allGrids) { 
-                        Storyboard tittleAnim2 = (Storyboard)this.Resources["Storyboard2"];
+                        Storyboard shrinkAnim = (Storyboard)this.Resources["Storyboard2"];
 
-                        Storyboard.SetTarget(tittleAnim2, f);
+                        Storyboard.SetTarget(shrinkAnim, f);
 
                         if (bfirst) { 
                             bfirst = false;
                             // The storyboard is shared, so an earlier cycle's handler is removed first.
-                            tittleAnim2.Completed -= new EventHandler(st2_Completed);
-                            tittleAnim2.Completed += new EventHandler(st2_Completed);
+                            shrinkAnim.Completed -= new EventHandler(st2_Completed);
+                            shrinkAnim.Completed += new EventHandler(st2_Completed);
                         }
 
-                        DoubleAnimation doubleAnim = (tittleAnim2.Children[2] as DoubleAnimation);
+                        DoubleAnimation doubleAnim = (shrinkAnim.Children[2] as DoubleAnimation);
 
-                        tittleAnim2.Begin();
+                        shrinkAnim.Begin();
                     }
                 }));
 
@@ -398,11 +398,11 @@ namespace Kioskl
             }
 
             // With pageSize 8: at curImg 8 the page rotates out; after st3_Completed the next tick
-            // sees pPageChanged set, falls through, clears the flag and adds picture 8.
-            if (curImg % pageSize == 0 && !pPageChanged)
+            // sees pageChanged set, falls through, clears the flag and adds picture 8.
+            if (curImg % pageSize == 0 && !pageChanged)
             {
                 mainTimer.Enabled = false;
-                pPageChanged = true;
+                pageChanged = true;
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
 
@@ -410,25 +410,25 @@ namespace Kioskl
 
                     foreach (Grid f in allGrids) { 
                         // Storyboard3 turns each cell 90 degrees about its centre while fading it.
-                        Storyboard tittleAnim2 = (Storyboard)this.Resources["Storyboard3"];
+                        Storyboard rotateAnim = (Storyboard)this.Resources["Storyboard3"];
 
-                        Storyboard.SetTarget(tittleAnim2, f);
+                        Storyboard.SetTarget(rotateAnim, f);
 
                         if (bfirst) { 
                             bfirst = false;
                             // The storyboard is shared, so an earlier page's handler is removed first.
-                            tittleAnim2.Completed -= new EventHandler(st3_Completed);
-                            tittleAnim2.Completed += new EventHandler(st3_Completed);
+                            rotateAnim.Completed -= new EventHandler(st3_Completed);
+                            rotateAnim.Completed += new EventHandler(st3_Completed);
                         }
 
-                        tittleAnim2.Begin();
+                        rotateAnim.Begin();
                     }
                 }));
 
                 return false;
             }
 
-            pPageChanged = false;
+            pageChanged = false;
 
             return true;
         }

@@ -49,7 +49,7 @@ namespace Kioskl
                     // Scale is targetDpi over the file's horizontal DPI, used for both axes: a
                     // 96-dpi 1200 x 900 picture at 32 dpi scales by 1/3 to 400 x 300 pixels, while
                     // a 24-dpi file gives 4/3, capped to 1.
-                    double newScale = (double)(targetDpi) / bmpFrm.DpiX;
+                    double newScale = targetDpi / bmpFrm.DpiX;
 
                     //limit the scale to 1, so no scal up, only scale down
                     if (newScale > 1)

@@ -120,8 +120,7 @@ namespace Kioskl
 
             // The leftover height is spread over the gaps above, between and below the rows; the
             // leftover width is divided by the column count.
-            int rowsPlusOne = IMAGES_IN_COL + 1;
-            IMAGE_HEIGHT_PADDING = (galleryWrapPanel.Height - (IMAGE_HEIGHT * IMAGES_IN_COL)) / rowsPlusOne;
+            IMAGE_HEIGHT_PADDING = (galleryWrapPanel.Height - (IMAGE_HEIGHT * IMAGES_IN_COL)) / (IMAGES_IN_COL + 1);
             IMAGE_WIDTH_PADDING = (galleryWrapPanel.Width - (IMAGE_WIDTH * IMAGES_IN_ROW)) / IMAGES_IN_ROW;
             
             IMAGES_ROWS = IMAGES_IN_COL;
@@ -136,7 +135,7 @@ namespace Kioskl
         /// </summary>
         private void updatePageVals() {
 
-            pageCount = (int)(Math.Ceiling((double)GlobalVars.imagesAll.Count / (double)pageSize));
+            pageCount = (int)(Math.Ceiling((double)GlobalVars.imagesAll.Count / pageSize));
 
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -286,7 +285,7 @@ namespace Kioskl
             // IMAGE_HEIGHT_PADDING times the rows now in use, ceil(allImages.Count /
             // IMAGES_IN_ROW), not the row index: with 191-unit cells, padding 16, 4 per row and 6
             // cells, index 5 gets Y = 191 + 16 * 2 = 223.
-            int curidx = (allGrids.IndexOf((cell as Grid)));
+            int curidx = allGrids.IndexOf(cell as Grid);
 
             //'fim do slide'
             slotY = (curidx / IMAGES_IN_ROW) * IMAGE_HEIGHT + (IMAGE_HEIGHT_PADDING * (Math.Ceiling((double)(allImages.Count) / IMAGES_IN_ROW)));
@@ -388,8 +387,6 @@ namespace Kioskl
                             shrinkAnim.Completed += new EventHandler(st2_Completed);
                         }
 
-                        DoubleAnimation doubleAnim = (shrinkAnim.Children[2] as DoubleAnimation);
-
                         shrinkAnim.Begin();
                     }
                 }));
@@ -472,7 +469,7 @@ namespace Kioskl
 
             // Resolved under pathApplication, so the picture must sit in Resources\img below the
             // folder that path gives.
-            BitmapImage backgroundBitmapImage = new BitmapImage(new Uri(@pathApplication + @"Resources\img\bg_telao.png"));
+            BitmapImage backgroundBitmapImage = new BitmapImage(new Uri(pathApplication + @"Resources\img\bg_telao.png"));
 
             mainGrid.Background = new ImageBrush(backgroundBitmapImage);
 
@@ -494,9 +491,6 @@ namespace Kioskl
                 this.WindowStyle = WindowStyle.None;
                 this.WindowState = WindowState.Maximized;
                 this.ResizeMode = ResizeMode.NoResize;
-
-                double width_pClient = this.Width;
-                double height_pClient = this.Height;
             }
             else
             {
@@ -505,9 +499,6 @@ namespace Kioskl
                 this.ResizeMode = ResizeMode.NoResize;
                 this.Width = System.Windows.SystemParameters.PrimaryScreenWidth * .66;
                 this.Height = System.Windows.SystemParameters.PrimaryScreenHeight * .66;
-
-                double width_pClient = this.Width;
-                double height_pClient = this.Height;
             }
         }
     }
